@@ -38,11 +38,12 @@ namespace SunburnJitter.Primitives3D
                         continue;
 
                     // The quad between this ring and the one below, with the cylinder's winding.
-                    int below = CurrentVertex - 1 - tessellation;
-                    int belowNext = (ring - 1) * tessellation + (i + 1) % tessellation;
+                    int above = ring * tessellation + i;
                     int aboveNext = ring * tessellation + (i + 1) % tessellation;
+                    int below = above - tessellation;
+                    int belowNext = aboveNext - tessellation;
 
-                    AddIndex(CurrentVertex - 1);
+                    AddIndex(above);
                     AddIndex(below);
                     AddIndex(aboveNext);
 
