@@ -143,7 +143,6 @@ namespace SunburnJitter
         {
             entity.HullType = SynapseGaming.LightingSystem.Rendering.HullType.TriangleAccurate;
             entity.ObjectType = SynapseGaming.LightingSystem.Core.ObjectType.Static;
-            (entity as SceneObject).CollisionType = SynapseGaming.LightingSystem.Collision.CollisionType.Hardware;
 
             // Only the translation is removed. Transforming by Identity leaves the vector
             // unchanged, so any rotation or scale already in the mesh vertices is kept.
@@ -155,6 +154,8 @@ namespace SunburnJitter
 
             if (entity is SceneObject)
             {
+                (entity as SceneObject).CollisionType = SynapseGaming.LightingSystem.Collision.CollisionType.Hardware;
+
                 vertices = new List<Vector3>();
                 indices = new List<JOctree.TriangleVertexIndices>();
                 jitVertices = new List<JVector>();
@@ -196,12 +197,15 @@ namespace SunburnJitter
             World.Clear();
         }
         /// <summary>
-        /// Unloads any active Jitter resources.
-        /// Not implemented.
+        /// Unloads the primitives and effect made in Initialize.
         /// </summary>
         public void Unload()
         {
-
+            foreach (GeometricPrimitive geomPrim in primitives)
+            {
+                geomPrim.Dispose();
+            }
+            effect.Dispose();
         }
 
         /// <summary>

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 using Jitter.LinearMath;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
@@ -35,6 +36,19 @@ namespace SunburnJitter.Tests
             }
             else
                 Assert.Equal(Color.Black, centre);
+
+            manager.Unload();
+            Assert.True(Field<BasicEffect>(typeof(JitterCollisionManager), manager, "effect").IsDisposed);
+            foreach (GeometricPrimitive primitive in Field<GeometricPrimitive[]>(typeof(JitterCollisionManager), manager, "primitives"))
+            {
+                Assert.True(Field<VertexBuffer>(typeof(GeometricPrimitive), primitive, "vertexBuffer").IsDisposed);
+                Assert.True(Field<IndexBuffer>(typeof(GeometricPrimitive), primitive, "indexBuffer").IsDisposed);
+            }
+        }
+
+        static T Field<T>(Type declaringType, object owner, string name)
+        {
+            return (T)declaringType.GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
         }
 
         /// <summary>

@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using System.Runtime.Serialization;
 using Jitter.Collision.Shapes;
@@ -105,6 +106,20 @@ namespace SunburnJitter.Tests
 
             scene.Update(Frame());
             Assert.Equal(Matrix.CreateTranslation(4, -2, 1), entity.World);
+
+            group.Entities[0] = new NotASceneObject();
+            Exception error = Assert.Throws<Exception>(() => manager.SubmitStatic(staticScene));
+            Assert.Contains("not a scene object", error.Message);
+        }
+
+        class NotASceneObject : ISceneEntity
+        {
+            public Matrix World { get; set; }
+            public HullType HullType { get; set; }
+            public ObjectType ObjectType { get; set; }
+            public ComponentCollection Components { get; private set; }
+
+            public NotASceneObject() { Components = new ComponentCollection(this); }
         }
     }
 }

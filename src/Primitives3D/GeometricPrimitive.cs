@@ -51,6 +51,15 @@ namespace SunburnJitter.Primitives3D
         }
 
         /// <summary>
+        /// Releases the vertex and index buffers.
+        /// </summary>
+        public void Dispose()
+        {
+            vertexBuffer.Dispose();
+            indexBuffer.Dispose();
+        }
+
+        /// <summary>
         /// Queues one drawing of the primitive with this world matrix.
         /// </summary>
         public void AddWorldMatrix(Matrix world)
