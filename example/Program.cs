@@ -62,7 +62,7 @@ namespace SunburnJitter.Example
             terrain = new TerrainPrimitive(GraphicsDevice, (x, z) => (float)(Math.Sin(x * 0.2) * Math.Cos(z * 0.2)) * 2);
             var points = new List<JVector> { new JVector(0, 2, 0) };
             for (int i = 0; i < 6; i++)
-                points.Add(new JVector((float)Math.Cos(i), (float)(i % 2) * 0.5f, (float)Math.Sin(i)));
+                points.Add(new JVector((float)Math.Cos(i), i % 2 * 0.5f, (float)Math.Sin(i)));
             hull = new ConvexHullPrimitive(GraphicsDevice, points);
             effect = new BasicEffect(GraphicsDevice);
             effect.EnableDefaultLighting();

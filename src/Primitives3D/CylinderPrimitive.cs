@@ -81,8 +81,8 @@ namespace SunburnJitter.Primitives3D
             // For example, i = 16 of 32 gives an angle of pi and a vector of (-1, 0, 0).
             float angle = i * MathHelper.TwoPi / tessellation;
 
-            float dx = (float)Math.Cos((double)angle);
-            float dz = (float)Math.Sin((double)angle);
+            float dx = (float)Math.Cos(angle);
+            float dz = (float)Math.Sin(angle);
 
             return new Vector3(dx, 0, dz);
         }
